@@ -365,6 +365,7 @@ namespace GarsaVan.DataScripter
 							{
 								int rowstatIndexIgnored=-1;
 								int rowstatIndexIgnored2=-1;
+								int firstIndex=0;
 								
 								try
 								{
@@ -410,14 +411,15 @@ namespace GarsaVan.DataScripter
 										}
 									}
 
+									// The comma goes before every column written but the first.
+									while(firstIndex==rowstatIndexIgnored || firstIndex==rowstatIndexIgnored2)
+										firstIndex++;
+
 									for(int i=0; i<dr.FieldCount; i++)
 									{
 										if (i!=rowstatIndexIgnored && i!=rowstatIndexIgnored2)
 										{
-											// The comma test uses i!=0, not "first emitted
-											// column". If column 0 is excluded, the list starts
-											// with ", ".
-											if (i!=0)
+											if (i!=firstIndex)
 											{
 												sb.Append(", ");
 											}
@@ -481,7 +483,7 @@ namespace GarsaVan.DataScripter
 											{
 												if (i!=rowstatIndexIgnored && i!=rowstatIndexIgnored2)
 												{
-													if (i!=0)
+													if (i!=firstIndex)
 													{
 														sb2.Append(", ");
 													}
