@@ -103,9 +103,6 @@ CREATE TABLE empty (id int);";
 		/// </summary>
 		internal static void Click(string table)
 		{
-			// A form of the last test may still be closing: the click waits for it to be gone.
-			for(int i=0; i<100 && Run(() => Application.OpenForms.Cast<Form>().Count(f => f.Visible))>1; i++)
-				Thread.Sleep(50);
 			MenuItem item=Select(Node(table)).Last();
 			Explorer.BeginInvoke(new Action(item.PerformClick));
 		}
@@ -135,18 +132,31 @@ CREATE TABLE empty (id int);";
 		}
 
 		/// <summary>
+		/// Waits until the window's thread has ended the last export: its forms may still be
+		/// closing after they are hidden.
+		/// </summary>
+		internal static void AwaitExportEnd()
+		{
+			FieldInfo invoked=typeof(ScriptingPlugin).GetField("invoked", BindingFlags.NonPublic | BindingFlags.Static);
+			for(int i=0; i<100 && (bool)invoked.GetValue(null); i++)
+				Thread.Sleep(50);
+		}
+
+		/// <summary>
 		/// Waits for a message box, accepts it and gives its text. A box that the export's own
 		/// thread shows is accepted once the window's thread has ended the export, as it has by the
-		/// time a user has read it.
+		/// time a user has read it. Mono disables every other window while a box shows, so that the
+		/// window's thread could not close the progress window then: it is closed after the box.
 		/// </summary>
 		internal static string AcceptMessage(bool afterExport=false)
 		{
 			FieldInfo text=typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 			Form box=Await<Form>(f => text.DeclaringType.IsInstanceOfType(f));
-			FieldInfo invoked=typeof(ScriptingPlugin).GetField("invoked", BindingFlags.NonPublic | BindingFlags.Static);
-			for(int i=0; i<100 && afterExport && (bool)invoked.GetValue(null); i++)
-				Thread.Sleep(50);
+			if (afterExport)
+				AwaitExportEnd();
 			Accept(box);
+			foreach(PS progress in Run(() => Application.OpenForms.OfType<PS>().ToArray()))
+				progress.Invoke(new Action(progress.Close));
 			return (string)text.GetValue(box);
 		}
 
@@ -168,6 +178,7 @@ CREATE TABLE empty (id int);";
 		internal static string Export(string table, Action<OP> options)
 		{
 			string filename=Path.Combine(Dir, Guid.NewGuid().ToString("N")+".sql");
+			AwaitExportEnd();
 			Click(table);
 			Accept(Await<Form>(f => f.Text=="Script data to file"));
 			OP op=Await<OP>();
