@@ -859,9 +859,9 @@ namespace GarsaVan.DataScripter
 
 					Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext ctx=(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext)node;
 					
-					// Database is placed before the node's own string, so any Database key that
-					// string contains may take precedence.
-					string constr="Database="+DatabaseName+";"+ctx.Connection.ConnectionString;
+					// Database is placed after the node's own string, so it wins over any database
+					// that string names.
+					string constr=ctx.Connection.ConnectionString+";Database="+DatabaseName;
 					return constr;
 				}
 			}

@@ -48,7 +48,8 @@ CREATE TABLE empty (id int);";
 			start.RedirectStandardOutput=true;
 			server=Process.Start(start);
 			string port=server.StandardOutput.ReadLine().Split(':').Last();
-			ConnectionString="Data Source=127.0.0.1,"+port+";User ID=test;Password=test";
+			// As in SSMS, the server's connection string may name a database of its own.
+			ConnectionString="Data Source=127.0.0.1,"+port+";Initial Catalog=master;User ID=test;Password=test";
 
 			ManualResetEvent ready=new ManualResetEvent(false);
 			Thread ui=new Thread(delegate()
