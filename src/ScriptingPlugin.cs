@@ -499,8 +499,7 @@ namespace GarsaVan.DataScripter
 
 											// The buffer is flushed once it reaches cachesize
 											// characters. Each flush writes a snapshot string, so
-											// clearing sb2 afterwards does not affect the queued
-											// write.
+											// clearing sb2 afterwards does not affect the write.
 											if (sb2.Length>=cachesize)
 											{
 												AsyncFileAppender.AppendToFile(filename, sb2.ToString(), e);
@@ -561,8 +560,8 @@ namespace GarsaVan.DataScripter
 							cnn.Close();
 						}
 					
-						// Taking SyncObj waits for any append already holding the lock before
-						// Complete is set.
+						// Every append has been written by now. Taking SyncObj also waits for any
+						// other writer holding the lock before Complete is set.
 						lock(SyncObj)
 						{
 						}
@@ -711,12 +710,12 @@ namespace GarsaVan.DataScripter
 				delegate void WriteToFileDelegate(string filename, string str, System.Text.Encoding encoding);
 
 				/// <summary>
-				/// Each append runs on its own pool thread. SyncObj serialises the writes, but
-				/// their order on disk depends on which thread takes the lock first.
+				/// Each append is written on the caller's thread before it returns, so the chunks
+				/// land on disk in the order they were produced.
 				/// </summary>
 				internal static void AppendToFile(string filename, string str, System.Text.Encoding encoding)
 				{
-					new WriteToFileDelegate(WriteToFile).BeginInvoke(filename, str, encoding, null, null);
+					WriteToFile(filename, str, encoding);
 				}
 
 				private static void WriteToFile(string filename, string str, System.Text.Encoding encoding)

@@ -32,13 +32,13 @@ namespace GarsaVan.DataScripter.Tests
 				op.AcceptButton.PerformClick();
 			});
 
+			// The file is whole once the export says so.
 			Assert.StartsWith("Scripting complete\r\nExecution time ", Program.AcceptMessage());
 			string insert="INSERT INTO [dbo].[types] ([id], [flag], [created], [code], [data], [price], [ratio], [name], [big]) VALUES (";
 			string expected="SET NOCOUNT ON\r\n\r\n"
 				+insert+"1, 1, '20240102 13:05:00.250', '6F9619FF-8B86-D011-B42D-00C04FC964FF', 0x0A0B, 12.50, 0.25, N'O''Brien', 5000000000)\r\n"
 				+insert+"2, 0, '20240103', NULL, NULL, NULL, NULL, N'a'+CHAR(0)+'b', NULL)\r\nGO\r\n\r\n"
 				+insert+"3, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL)\r\n";
-			Program.Written(filename);
 			Assert.Equal(Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(expected)), File.ReadAllBytes(filename));
 		}
 
@@ -48,7 +48,9 @@ namespace GarsaVan.DataScripter.Tests
 			string filename=Program.Export("numbers", op => op.AcceptButton.PerformClick());
 
 			Assert.Equal("The trial version scripts the first 500 rows. The full version: http://localhost/data-scripter", Program.AcceptMessage(true));
-			Assert.Equal(500, Regex.Matches(Program.Written(filename), "^INSERT INTO", RegexOptions.Multiline).Count);
+			// Rows 1 to 500, in the order they were read.
+			MatchCollection rows=Regex.Matches(Program.Written(filename), @"^INSERT INTO .* VALUES \((\d+)\)", RegexOptions.Multiline);
+			Assert.Equal(Enumerable.Range(1, 500), rows.Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)));
 		}
 
 		[Fact]

@@ -192,7 +192,8 @@ CREATE TABLE empty (id int);";
 		}
 
 		/// <summary>
-		/// The file's text once the appends that are still queued have landed.
+		/// The file's text once the export's thread, which goes on after the trial notice, has
+		/// written it.
 		/// </summary>
 		internal static string Written(string filename)
 		{
