@@ -637,6 +637,23 @@ namespace GarsaVan.DataScripter
 					return "'" + Convert.ToString(val, CultureInfo.InvariantCulture).ToUpperInvariant() + "'";
 				}
 
+				if (val is TimeSpan)
+				{
+					return SqlQuoted( Convert.ToString(val, CultureInfo.InvariantCulture) );
+				}
+
+				if (val is DateTimeOffset)
+				{
+					return SqlQuoted( ((DateTimeOffset)val).ToString("yyyy-MM-dd HH:mm:ss.fffffff zzz", CultureInfo.InvariantCulture) );
+				}
+
+				// Floating point values are written with as many digits as they need to read back
+				// the same.
+				if (val is double || val is float)
+				{
+					return ((IFormattable)val).ToString("R", CultureInfo.InvariantCulture);
+				}
+
 				return Convert.ToString(val, CultureInfo.InvariantCulture);
 			}
 			#endregion

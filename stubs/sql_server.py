@@ -12,10 +12,10 @@ import argparse, datetime, decimal, itertools, os, re, socketserver, sqlite3, st
 KINDS = {'int': ('int', 56), 'bigint': ('bigint', 127), 'bit': ('bit', 104), 'float': ('float', 62),
 	'datetime': ('datetime', 61), 'uniqueidentifier': ('guid', 36), 'varbinary': ('binary', 165),
 	'rowversion': ('binary', 189), 'timestamp': ('binary', 189), 'decimal': ('decimal', 106),
-	'nvarchar': ('str', 231)}
+	'nvarchar': ('str', 231), 'time': ('time', 41), 'datetimeoffset': ('datetimeoffset', 43)}
 TYPE_INFO = {'int': b'\x26\x04', 'bigint': b'\x26\x08', 'bit': b'\x68\x01', 'float': b'\x6d\x08',
 	'datetime': b'\x6f\x08', 'guid': b'\x24\x10', 'binary': b'\xa5\x40\x1f',
-	'str': b'\xe7\x40\x1f\x09\x04\xd0\x00\x34'}
+	'str': b'\xe7\x40\x1f\x09\x04\xd0\x00\x34', 'time': b'\x29\x07', 'datetimeoffset': b'\x2b\x07'}
 LITERAL = r"'(?:[^']|'')*'"
 SPIDS = itertools.count(51)
 
@@ -50,6 +50,11 @@ def kind_of(decl, values):
 	return kind, 0
 
 
+def ticks(t):
+	"""A time of day in 100 ns units, in the 5 bytes of a time(7)."""
+	return ((t.hour * 3600 + t.minute * 60 + t.second) * 10**7 + t.microsecond * 10).to_bytes(5, 'little')
+
+
 def value(kind, scale, v):
 	if kind in ('binary', 'str'):
 		if v is None:
@@ -69,6 +74,13 @@ def value(kind, scale, v):
 	elif kind == 'datetime':
 		span = datetime.datetime.fromisoformat(v) - datetime.datetime(1900, 1, 1)
 		data = struct.pack('<iI', span.days, round((span.seconds + span.microseconds / 1e6) * 300))
+	elif kind == 'time':
+		data = ticks(datetime.time.fromisoformat(v))
+	elif kind == 'datetimeoffset':
+		local = datetime.datetime.fromisoformat(v)
+		utc = local.astimezone(datetime.timezone.utc)
+		data = ticks(utc) + (utc.date() - datetime.date(1, 1, 1)).days.to_bytes(3, 'little')
+		data += struct.pack('<h', local.utcoffset() // datetime.timedelta(minutes=1))
 	else:
 		n = int(decimal.Decimal(str(v)).scaleb(scale).to_integral_value())
 		data = bytes([n >= 0]) + abs(n).to_bytes(16, 'little')

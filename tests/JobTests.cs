@@ -34,11 +34,11 @@ namespace GarsaVan.DataScripter.Tests
 
 			// The file is whole once the export says so.
 			Assert.StartsWith("Scripting complete\r\nExecution time ", Program.AcceptMessage());
-			string insert="INSERT INTO [dbo].[types] ([id], [flag], [created], [code], [data], [price], [ratio], [name], [big]) VALUES (";
+			string insert="INSERT INTO [dbo].[types] ([id], [flag], [created], [code], [data], [price], [ratio], [name], [big], [starts], [changed]) VALUES (";
 			string expected="SET NOCOUNT ON\r\n\r\n"
-				+insert+"1, 1, '20240102 13:05:00.250', '6F9619FF-8B86-D011-B42D-00C04FC964FF', 0x0A0B, 12.50, 0.25, N'O''Brien', 5000000000)\r\n"
-				+insert+"2, 0, '20240103', NULL, NULL, NULL, NULL, N'a'+CHAR(0)+'b', NULL)\r\nGO\r\n\r\n"
-				+insert+"3, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL)\r\n";
+				+insert+"1, 1, '20240102 13:05:00.250', '6F9619FF-8B86-D011-B42D-00C04FC964FF', 0x0A0B, 12.50, 0.25, N'O''Brien', 5000000000, '13:05:00.2500000', '2024-01-02 13:05:00.2500000 +02:00')\r\n"
+				+insert+"2, 0, '20240103', NULL, NULL, NULL, 0.30000000000000004, N'a'+CHAR(0)+'b', NULL, NULL, NULL)\r\nGO\r\n\r\n"
+				+insert+"3, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL)\r\n";
 			Assert.Equal(Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(expected)), File.ReadAllBytes(filename));
 		}
 

@@ -21,7 +21,7 @@ namespace GarsaVan.DataScripter.Tests
 				using(SqlDataReader dr=new SqlCommand("SELECT * FROM [dbo].[types] WHERE id = 1", cnn).ExecuteReader())
 				{
 					dr.Read();
-					Assert.Equal(new object[] { new byte[] { 1 }, 1, true, new DateTime(2024, 1, 2, 13, 5, 0, 250), new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"), new byte[] { 10, 11 }, 12.50m, 0.25, "O'Brien", 5000000000L },
+					Assert.Equal(new object[] { new byte[] { 1 }, 1, true, new DateTime(2024, 1, 2, 13, 5, 0, 250), new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"), new byte[] { 10, 11 }, 12.50m, 0.25, "O'Brien", 5000000000L, new TimeSpan(0, 13, 5, 0, 250), new DateTimeOffset(2024, 1, 2, 13, 5, 0, 250, TimeSpan.FromHours(2)) },
 						Enumerable.Range(0, dr.FieldCount).Select(dr.GetValue));
 				}
 
