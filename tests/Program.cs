@@ -24,7 +24,7 @@ namespace GarsaVan.DataScripter.Tests
 CREATE TABLE types (ver rowversion, id int, flag bit, created datetime, code uniqueidentifier, data varbinary(8),
 	price decimal(10, 2), ratio float, name nvarchar(20), big bigint, starts time, changed datetimeoffset);
 INSERT INTO types VALUES (x'01', 1, 1, '2024-01-02 13:05:00.250', '6f9619ff-8b86-d011-b42d-00c04fc964ff', x'0a0b',
-	12.5, 0.25, 'O''Brien', 5000000000, '13:05:00.25', '2024-01-02 13:05:00.25+02:00');
+	12.5, 0.25, 'O''Brien', 5000000000, '13:05:00.250', '2024-01-02 13:05:00.250+02:00');
 INSERT INTO types VALUES (x'02', 2, 0, '2024-01-03', NULL, NULL, NULL, 0.30000000000000004, 'a' || char(0) || 'b', NULL, NULL, NULL);
 INSERT INTO types (ver, id) VALUES (x'03', 3);
 CREATE TABLE numbers (n int);
