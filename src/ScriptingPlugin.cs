@@ -724,8 +724,6 @@ namespace GarsaVan.DataScripter
 			[ComVisible(false)]
 			sealed class AsyncFileAppender : ScriptUtilities
 			{
-				delegate void WriteToFileDelegate(string filename, string str, System.Text.Encoding encoding);
-
 				/// <summary>
 				/// Each append is written on the caller's thread before it returns, so the chunks
 				/// land on disk in the order they were produced.
