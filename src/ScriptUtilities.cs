@@ -21,12 +21,10 @@ namespace GarsaVan.DataScripter
 	[ComVisible(false)]
 	class ScriptUtilities
 	{
-	internal static void GoToSite()
-	{
-		Process.Start(ScriptUtilities.LINK);
-	}
-
-
+		internal static void GoToSite()
+		{
+			Process.Start(ScriptUtilities.LINK);
+		}
 
 		internal const int BY_ID=2001;
 		internal const int BM_ID=2002;
