@@ -162,7 +162,7 @@ namespace GarsaVan.DataScripter
 					bool bq_compatible;
 					string sql=str2;
 					string dateformat;
-					OP op=new OP(s1, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
+					new OptionsForm(s1, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
 					
 					if (!bq_compatible)
 						return;
@@ -176,8 +176,8 @@ namespace GarsaVan.DataScripter
 					Maxrows=0;
 					Rows=0;
 
-					EM em1=new EM();
-					em1.Show();
+					WaitForm waitForm=new WaitForm();
+					waitForm.Show();
 					
 					try
 					{
@@ -211,7 +211,7 @@ namespace GarsaVan.DataScripter
 						sql=null;
 
 						
-						PS emp=null;
+						ProgressForm progressForm=null;
 
 					    try
 					    {
@@ -236,25 +236,25 @@ namespace GarsaVan.DataScripter
 									// The progress window replaces the wait window only once
 									// Maxrows is known, that is, after the first result set has
 									// been read.
-									if (emp==null)
+									if (progressForm==null)
 									{
-										if (em1.Visible)
-											em1.Close();
+										if (waitForm.Visible)
+											waitForm.Close();
 								
 										Application.DoEvents();
 
 										prev=DateTime.Now;
-										emp=new PS(s1);
-										emp.progressBar.Maximum=Maxrows;
-										emp.Show();
-										origtext=emp.Text;
+										progressForm=new ProgressForm(s1);
+										progressForm.progressBar.Maximum=Maxrows;
+										progressForm.Show();
+										origtext=progressForm.Text;
 									}
 									else
-										if (emp!=null && emp.Visible && oldpercent!=percent)
+										if (progressForm!=null && progressForm.Visible && oldpercent!=percent)
 									{
-										emp.progressBar.Value=Rows;
-										emp.lbRows.Text="Scripted "+Rows+" of "+Maxrows+" records  ("+percent+"%)";
-										emp.Text=origtext+"   -   "+percent+"% scripted";
+										progressForm.progressBar.Value=Rows;
+										progressForm.lbRows.Text="Scripted "+Rows+" of "+Maxrows+" records  ("+percent+"%)";
+										progressForm.Text=origtext+"   -   "+percent+"% scripted";
 
 										// No estimate is shown before 25% or 100000 rows, because
 										// early rates are noisy. This also guarantees Rows is
@@ -273,7 +273,7 @@ namespace GarsaVan.DataScripter
 												// Converting through a DateTime tick count shows the
 												// span as a time of day. This only reads correctly
 												// for spans under 24 hours.
-												emp.lbTime.Text="Estimated time "+new DateTime(ts.Ticks).ToLongTimeString();
+												progressForm.lbTime.Text="Estimated time "+new DateTime(ts.Ticks).ToLongTimeString();
 												ts0=ts;
 											}
 										}
@@ -289,16 +289,16 @@ namespace GarsaVan.DataScripter
 						}					
 					    finally
 					    {
-					    	if (emp!=null)
+					    	if (progressForm!=null)
 					    	
-								if (emp.Visible)
-									emp.Close();
+								if (progressForm.Visible)
+									progressForm.Close();
 					    }
 					}
 					finally
 					{
-						if (em1.Visible)
-							em1.Close();
+						if (waitForm.Visible)
+							waitForm.Close();
 					}					
 					
 					// No completion box is shown for an empty table. The empty notice is shown

@@ -96,7 +96,7 @@ namespace GarsaVan.DataScripter.Tests
 			Program.Click("numbers");
 
 			Assert.Equal("Can't begin new scripting process until previous one is finished", Program.AcceptMessage());
-			Program.Accept(Program.Await<OP>(), true);
+			Program.Accept(Program.Await<OptionsForm>(), true);
 		}
 
 		[Fact]

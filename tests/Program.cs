@@ -156,7 +156,7 @@ CREATE TABLE empty (id int);";
 			if (afterExport)
 				AwaitExportEnd();
 			Accept(box);
-			foreach(PS progress in Run(() => Application.OpenForms.OfType<PS>().ToArray()))
+			foreach(ProgressForm progress in Run(() => Application.OpenForms.OfType<ProgressForm>().ToArray()))
 				progress.Invoke(new Action(progress.Close));
 			return (string)text.GetValue(box);
 		}
@@ -176,13 +176,13 @@ CREATE TABLE empty (id int);";
 		/// write to a new file of the tests' own; options may change the rest before it is
 		/// accepted, or cancel it.
 		/// </summary>
-		internal static string Export(string table, Action<OP> options)
+		internal static string Export(string table, Action<OptionsForm> options)
 		{
 			string filename=Path.Combine(Dir, Guid.NewGuid().ToString("N")+".sql");
 			AwaitExportEnd();
 			Click(table);
 			Accept(Await<Form>(f => f.Text=="Script data to file"));
-			OP op=Await<OP>();
+			OptionsForm op=Await<OptionsForm>();
 			op.Invoke(new Action(delegate
 			{
 				op.tbFileName.Text=filename;

@@ -6,13 +6,13 @@ namespace GarsaVan.DataScripter
 	/// <summary>
 	/// Progress window of an export. Cancel sets the plug-in's Finished, which stops the export.
 	/// </summary>
-	internal sealed class PS : Form
+	internal sealed class ProgressForm : Form
 	{
 		internal ProgressBar progressBar=new ProgressBar();
 		internal Label lbRows=new Label();
 		internal Label lbTime=new Label();
 
-		internal PS(ScriptingPlugin s1)
+		internal ProgressForm(ScriptingPlugin s1)
 		{
 			Text="Scripting data";
 			FormBorderStyle=FormBorderStyle.FixedDialog;

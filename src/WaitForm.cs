@@ -6,9 +6,9 @@ namespace GarsaVan.DataScripter
 	/// <summary>
 	/// Wait window, shown while the query is checked.
 	/// </summary>
-	internal sealed class EM : Form
+	internal sealed class WaitForm : Form
 	{
-		internal EM()
+		internal WaitForm()
 		{
 			Text=ScriptUtilities.APPNAME;
 			FormBorderStyle=FormBorderStyle.FixedDialog;

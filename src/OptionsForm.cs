@@ -8,7 +8,7 @@ namespace GarsaVan.DataScripter
 	/// Options of one export, shown modally from the constructor. OK gives bq_compatible true
 	/// unless the chosen encoding can't be had here; Cancel gives false.
 	/// </summary>
-	internal sealed class OP : Form
+	internal sealed class OptionsForm : Form
 	{
 		internal TextBox tbFileName=new TextBox();
 		internal ComboBox cbCoding=new ComboBox();
@@ -17,7 +17,7 @@ namespace GarsaVan.DataScripter
 		internal TextBox tbDateFormat=new TextBox();
 		internal TextBox tbSql=new TextBox();
 
-		internal OP(ScriptingPlugin s1, ref string filename, out bool bq_compatible, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
+		internal OptionsForm(ScriptingPlugin s1, ref string filename, out bool bq_compatible, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
 		{
 			Text=ScriptUtilities.APPNAME+" - options";
 			FormBorderStyle=FormBorderStyle.FixedDialog;
