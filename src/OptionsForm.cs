@@ -17,7 +17,7 @@ namespace GarsaVan.DataScripter
 		internal TextBox tbDateFormat=new TextBox();
 		internal TextBox tbSql=new TextBox();
 
-		internal OptionsForm(ScriptingPlugin s1, ref string filename, out bool bq_compatible, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
+		internal OptionsForm(ScriptingPlugin scripting, ref string filename, out bool bq_compatible, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
 		{
 			Text=ScriptUtilities.APPNAME+" - options";
 			FormBorderStyle=FormBorderStyle.FixedDialog;

@@ -12,7 +12,7 @@ namespace GarsaVan.DataScripter
 		internal Label lbRows=new Label();
 		internal Label lbTime=new Label();
 
-		internal ProgressForm(ScriptingPlugin s1)
+		internal ProgressForm(ScriptingPlugin scripting)
 		{
 			Text="Scripting data";
 			FormBorderStyle=FormBorderStyle.FixedDialog;
@@ -27,7 +27,7 @@ namespace GarsaVan.DataScripter
 			Button btCancel=new Button();
 			btCancel.Text="Cancel";
 			btCancel.Location=new Point(315, 88);
-			btCancel.Click+=delegate { s1.Finished=true; };
+			btCancel.Click+=delegate { scripting.Finished=true; };
 			CancelButton=btCancel;
 
 			Controls.AddRange(new Control[] { progressBar, lbRows, lbTime, btCancel });

@@ -122,7 +122,7 @@ namespace GarsaVan.DataScripter
 			/// </summary>
 			internal int Rows;
 
-			private readonly ScriptingPlugin s1;
+			private readonly ScriptingPlugin scripting;
 
 			private const int SELECT_ID=30002;
 			private const int FROM_ID=30004;
@@ -149,9 +149,9 @@ namespace GarsaVan.DataScripter
 			/// thread and pumps messages until Finished is set. A cancelled dialog or an
 			/// incompatible option choice exits with nothing written.
 			/// </summary>
-			internal TableScriptWriter(ScriptingPlugin s1, string str1, string str2, string str3, string str4)
+			internal TableScriptWriter(ScriptingPlugin scripting, string str1, string str2, string str3, string str4)
 			{
-				this.s1=s1;
+				this.scripting=scripting;
 
 				string filename=str1;
 				string objectname=str4;
@@ -162,7 +162,7 @@ namespace GarsaVan.DataScripter
 					bool bq_compatible;
 					string sql=str2;
 					string dateformat;
-					new OptionsForm(s1, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
+					new OptionsForm(scripting, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
 					
 					if (!bq_compatible)
 						return;
@@ -171,8 +171,8 @@ namespace GarsaVan.DataScripter
 					
 					DateTime ti=DateTime.Now;
 
-					s1.Finished = false;
-					s1.Complete=false;
+					scripting.Finished = false;
+					scripting.Complete=false;
 					Maxrows=0;
 					Rows=0;
 
@@ -202,8 +202,8 @@ namespace GarsaVan.DataScripter
 							delimiteach: delimiteach,
 							sql:sql, 
 							dateformat: dateformat,
-							fetchrows:(int)s1.Plugin.GetValue(ScriptUtilities.FETCH_ROWS_ID),
-							cachesize:(int)s1.Plugin.GetValue(ScriptUtilities.CACHE_SIZE_ID),
+							fetchrows:(int)scripting.Plugin.GetValue(ScriptUtilities.FETCH_ROWS_ID),
+							cachesize:(int)scripting.Plugin.GetValue(ScriptUtilities.CACHE_SIZE_ID),
 							callback: null, 
 							@object: null);
 
@@ -224,7 +224,7 @@ namespace GarsaVan.DataScripter
 							// This loop polls the shared fields Rows, Maxrows and Finished, which
 							// the worker thread writes. DoEvents and a 10 ms sleep keep the UI
 							// responsive.
-							while(!s1.Finished)
+							while(!scripting.Finished)
 							{
 								if (Maxrows>0)
 								{
@@ -244,7 +244,7 @@ namespace GarsaVan.DataScripter
 										Application.DoEvents();
 
 										prev=DateTime.Now;
-										progressForm=new ProgressForm(s1);
+										progressForm=new ProgressForm(scripting);
 										progressForm.progressBar.Maximum=Maxrows;
 										progressForm.Show();
 										origtext=progressForm.Text;
@@ -303,7 +303,7 @@ namespace GarsaVan.DataScripter
 					
 					// No completion box is shown for an empty table. The empty notice is shown
 					// instead.
-					if (s1.Complete && !flag_is_empty)
+					if (scripting.Complete && !flag_is_empty)
 					{
 						DateTime to=DateTime.Now;
 						TimeSpan ts=to-ti;
@@ -350,7 +350,7 @@ namespace GarsaVan.DataScripter
 							string rowstat=RecognizeRowversionColumn(cnn, objectname);
 							// The query text is transformed, rewritten by the host, then
 							// transformed back before it is run.
-							string initsql=XorTransform(s1.Plugin.StrO(XorTransform(sql)));
+							string initsql=XorTransform(scripting.Plugin.StrO(XorTransform(sql)));
 							
 							SqlCommand cmd=new SqlCommand(initsql, cnn);
 							
@@ -459,23 +459,23 @@ namespace GarsaVan.DataScripter
 								// The fetch command is built from spid and rerun until Rows
 								// reaches Maxrows. Each run must return the next batch, or this
 								// loop does not advance.
-								cmd=new SqlCommand(XorTransform(s1.Plugin.StrF(spid)), cnn);
+								cmd=new SqlCommand(XorTransform(scripting.Plugin.StrF(spid)), cnn);
 
 								cmd.CommandTimeout=0;
 								
 								StringBuilder sb2=new StringBuilder();
 								// Preamble text from the host is written once, ahead of the first
 								// INSERT.
-								sb2.Append((string)s1.Plugin.GetValue2(1009));
+								sb2.Append((string)scripting.Plugin.GetValue2(1009));
 
-								while(Rows<Maxrows && !s1.Finished)
+								while(Rows<Maxrows && !scripting.Finished)
 								{
 									dr=cmd.ExecuteReader();
 
 									try
 									{
 
-										while(dr.Read() && !s1.Finished)
+										while(dr.Read() && !scripting.Finished)
 										{
 											sb2.Append(inscmd);
 												
@@ -513,10 +513,10 @@ namespace GarsaVan.DataScripter
 											// shows the notice with LINK. The current batch is
 											// still flushed.
 											if (Rows>=500)
-												if (s1.ShowRowLimitNotice)
+												if (scripting.ShowRowLimitNotice)
 											{
-												s1.Finished=true;
-												ShowMessage((string)s1.Plugin.GetValue2(1010)+ScriptUtilities.LINK);
+												scripting.Finished=true;
+												ShowMessage((string)scripting.Plugin.GetValue2(1010)+ScriptUtilities.LINK);
 											}
 
 
@@ -549,7 +549,7 @@ namespace GarsaVan.DataScripter
 							{	
 								// This cleanup command always runs, even after failure, while the
 								// connection is still open.
-								cmd=new SqlCommand(XorTransform(s1.Plugin.StrC(spid)), cnn);
+								cmd=new SqlCommand(XorTransform(scripting.Plugin.StrC(spid)), cnn);
 
 								cmd.ExecuteNonQuery();
 							}
@@ -566,13 +566,13 @@ namespace GarsaVan.DataScripter
 						{
 						}
 						
-						s1.Complete=true;
+						scripting.Complete=true;
 					}
 					finally
 					{
 						// Setting Finished in finally releases the UI loop on success, on failure
 						// and on the trial stop.
-						s1.Finished=true;
+						scripting.Finished=true;
 					}
 				}
 				catch(Exception imp)
@@ -676,7 +676,7 @@ namespace GarsaVan.DataScripter
 					cmd=new SqlCommand("", cnn);
 
 					{
-						cmd.CommandText=s1.Plugin.GetValue(SET_ID)+" "+s1.Plugin.GetValue(NOEXEC_ID)+" "+s1.Plugin.GetValue(ON_ID);
+						cmd.CommandText=scripting.Plugin.GetValue(SET_ID)+" "+scripting.Plugin.GetValue(NOEXEC_ID)+" "+scripting.Plugin.GetValue(ON_ID);
 						cmd.ExecuteNonQuery();
 					}
 
@@ -690,7 +690,7 @@ namespace GarsaVan.DataScripter
 					finally
 					{
 						{
-							cmd.CommandText=s1.Plugin.GetValue(SET_ID)+" "+s1.Plugin.GetValue(NOEXEC_ID)+" "+s1.Plugin.GetValue(OFF_ID);
+							cmd.CommandText=scripting.Plugin.GetValue(SET_ID)+" "+scripting.Plugin.GetValue(NOEXEC_ID)+" "+scripting.Plugin.GetValue(OFF_ID);
 							cmd.ExecuteNonQuery();
 						}
 					}
@@ -709,7 +709,7 @@ namespace GarsaVan.DataScripter
 			/// </summary>
 			private string RecognizeRowversionColumn(SqlConnection cnn, string objectname)
 			{
-				string o=XorTransform(s1.Plugin.StrT(XorTransform(objectname)));
+				string o=XorTransform(scripting.Plugin.StrT(XorTransform(objectname)));
 				
 				SqlCommand cmd;
 				cmd=new SqlCommand(o, cnn);
@@ -898,11 +898,11 @@ namespace GarsaVan.DataScripter
 		#region ScriptMenuItem
 		private sealed class ScriptMenuItem : ToolsMenuItemBase
 		{
-			private ScriptingPlugin scr;
+			private ScriptingPlugin scripting;
 			
-			internal ScriptMenuItem(ScriptingPlugin scr)
+			internal ScriptMenuItem(ScriptingPlugin scripting)
 			{
-				this.scr = scr;
+				this.scripting = scripting;
 			}
 
 			protected override void Invoke()
@@ -915,14 +915,14 @@ namespace GarsaVan.DataScripter
 					return;
 				}
 				
-				TableNodeInfo tn=new TableNodeInfo(scr.exp);
+				TableNodeInfo tn=new TableNodeInfo(scripting.exp);
 				
 				if (tn.IsTableNode)
 				{
 					invoked=true;
 					try
 					{
-						scr.Plugin.InvokeSDN(tn.QualifiedName, tn.ConnectionString);
+						scripting.Plugin.InvokeSDN(tn.QualifiedName, tn.ConnectionString);
 
 					}
 					finally
