@@ -22,7 +22,7 @@ namespace GarsaVan.DataScripter
 		/// The four strings arrive transformed and are passed through XorTransform before use. A
 		/// nonzero dfl turns on the 500-row notice.
 		/// </summary>
-		void InvokeSDM(int dfl, string str1, string str2, string str3, string str4);
+		void InvokeSDM(int dfl, string filename, string sql, string objectname, string cnnstring);
 		void OpenSite();
 		int GetValue1();
 		int GetValue2();

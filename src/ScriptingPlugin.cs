@@ -104,11 +104,11 @@ namespace GarsaVan.DataScripter
 			menu.GetType().GetMethod("AddChild").Invoke(menu, missing);
 		}
 
-		public void InvokeSDM(int dfl, string str1, string str2, string str3, string str4)
+		public void InvokeSDM(int dfl, string filename, string sql, string objectname, string cnnstring)
 		{
 			// Any nonzero dfl enables the trial stop after 500 rows.
 			ShowRowLimitNotice = (dfl!=0);
-			new TableScriptWriter(this, ScriptUtilities.XorTransform(str1), ScriptUtilities.XorTransform(str2), ScriptUtilities.XorTransform(str4), ScriptUtilities.XorTransform(str3));
+			new TableScriptWriter(this, ScriptUtilities.XorTransform(filename), ScriptUtilities.XorTransform(sql), ScriptUtilities.XorTransform(cnnstring), ScriptUtilities.XorTransform(objectname));
 		}
 
 		#region TableScriptWriter
@@ -149,18 +149,15 @@ namespace GarsaVan.DataScripter
 			/// thread and pumps messages until Finished is set. A cancelled dialog or an
 			/// incompatible option choice exits with nothing written.
 			/// </summary>
-			internal TableScriptWriter(ScriptingPlugin scripting, string str1, string str2, string str3, string str4)
+			internal TableScriptWriter(ScriptingPlugin scripting, string filename, string sql, string cnnstring, string objectname)
 			{
 				this.scripting=scripting;
 
-				string filename=str1;
-				string objectname=str4;
 				if (DialogSave(ref filename))
 				{
 					CodingFile code;
 					int speccodepage, delimiteach;
 					bool bq_compatible;
-					string sql=str2;
 					string dateformat;
 					new OptionsForm(scripting, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
 					
@@ -181,8 +178,6 @@ namespace GarsaVan.DataScripter
 					
 					try
 					{
-						
-						string cnnstring=str3;
 						
 						// This validates the query under NOEXEC before any background work starts.
 						// A SqlException here stops the export before the file is touched.
