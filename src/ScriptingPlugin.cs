@@ -342,7 +342,7 @@ namespace GarsaVan.DataScripter
 
 							int spid=0;
 
-							string rowstat=RecognizeRowversionColumn(cnn, objectname);
+							string rowversion=RecognizeRowversionColumn(cnn, objectname);
 							// The query text is transformed, rewritten by the host, then
 							// transformed back before it is run.
 							string initsql=XorTransform(scripting.Plugin.StrO(XorTransform(sql)));
@@ -359,7 +359,7 @@ namespace GarsaVan.DataScripter
 							try
 							{
 								int rowstatIndexIgnored=-1;
-								int rowstatIndexIgnored2=-1;
+								int rowversionIndexIgnored=-1;
 								int firstIndex=0;
 								
 								try
@@ -394,25 +394,25 @@ namespace GarsaVan.DataScripter
 									// The rowversion column name from RecognizeRowversionColumn is
 									// excluded by exact name match. An empty result excludes
 									// nothing.
-									if(rowstat.Length>0)
+									if(rowversion.Length>0)
 									{
 										for(int i=0; i<dr.FieldCount; i++)
 										{
-											if (dr.GetName(i)==rowstat)
+											if (dr.GetName(i)==rowversion)
 											{
-												rowstatIndexIgnored2=i;
+												rowversionIndexIgnored=i;
 												break;
 											}
 										}
 									}
 
 									// The comma goes before every column written but the first.
-									while(firstIndex==rowstatIndexIgnored || firstIndex==rowstatIndexIgnored2)
+									while(firstIndex==rowstatIndexIgnored || firstIndex==rowversionIndexIgnored)
 										firstIndex++;
 
 									for(int i=0; i<dr.FieldCount; i++)
 									{
-										if (i!=rowstatIndexIgnored && i!=rowstatIndexIgnored2)
+										if (i!=rowstatIndexIgnored && i!=rowversionIndexIgnored)
 										{
 											if (i!=firstIndex)
 											{
@@ -476,7 +476,7 @@ namespace GarsaVan.DataScripter
 												
 											for(int i=0; i<dr.FieldCount; i++)
 											{
-												if (i!=rowstatIndexIgnored && i!=rowstatIndexIgnored2)
+												if (i!=rowstatIndexIgnored && i!=rowversionIndexIgnored)
 												{
 													if (i!=firstIndex)
 													{
