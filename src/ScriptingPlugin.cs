@@ -50,7 +50,7 @@ namespace GarsaVan.DataScripter
 		public void Init(IPluginHost plugin)
 		{
 			Plugin = plugin;
-			((Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerEventProvider)((IServiceProvider)(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerService)exp).GetService(typeof(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerEventProvider))).SelectionChanged += new Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.NodesChangedEventHandler(OnSelectionChanged);
+			((IObjectExplorerEventProvider)((IServiceProvider)exp).GetService(typeof(IObjectExplorerEventProvider))).SelectionChanged += new NodesChangedEventHandler(OnSelectionChanged);
 
 			// The key must be set before any XorTransform call. With an empty key, every
 			// transformed string comes back empty.
@@ -66,7 +66,7 @@ namespace GarsaVan.DataScripter
 		/// Runs on every Object Explorer selection change. It adds the menu entry to table nodes
 		/// only.
 		/// </summary>
-		private void OnSelectionChanged(object sender, Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.NodesChangedEventArgs e)
+		private void OnSelectionChanged(object sender, NodesChangedEventArgs e)
 		{
 			TableNodeInfo node=new TableNodeInfo(exp);
 
@@ -82,8 +82,8 @@ namespace GarsaVan.DataScripter
 					// Menu handlers are reached through reflection because GetMenuItems is looked
 					// up by name on the runtime type. The check returns early if the entry exists,
 					// so the separator and item are never added twice.
-					System.Windows.Forms.MenuItem[] items=(System.Windows.Forms.MenuItem[])menu.GetType().GetMethod("GetMenuItems", typs).Invoke(menu, missing);
-					foreach(System.Windows.Forms.MenuItem item in items)
+					MenuItem[] items=(MenuItem[])menu.GetType().GetMethod("GetMenuItems", typs).Invoke(menu, missing);
+					foreach(MenuItem item in items)
 						if(item.Text==miname)
 							return;
 
@@ -761,10 +761,10 @@ namespace GarsaVan.DataScripter
 			/// </summary>
 			internal TableNodeInfo(object oe)
 			{
-				int nodecount=0;
-				INodeInformation[] nodes=new INodeInformation[nodecount+1];
+				int nodecount;
+				INodeInformation[] nodes;
 
-				((Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerService)(oe)).GetSelectedNodes(out nodecount, out nodes);
+				((IObjectExplorerService)oe).GetSelectedNodes(out nodecount, out nodes);
 				
 				if (nodecount>0)
 				{
@@ -843,7 +843,7 @@ namespace GarsaVan.DataScripter
 						return false;
 					
 
-					Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext ctx=(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext)node;
+					INodeContext ctx=(INodeContext)node;
 					string lctext=ctx.Context;
 
 							// The node counts as a table only if its context path contains server,
@@ -866,12 +866,11 @@ namespace GarsaVan.DataScripter
 					if (DatabaseName==null)
 						return null;
 
-					Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext ctx=(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.INodeContext)node;
+					INodeContext ctx=(INodeContext)node;
 					
 					// Database is placed after the node's own string, so it wins over any database
 					// that string names.
-					string constr=ctx.Connection.ConnectionString+";Database="+DatabaseName;
-					return constr;
+					return ctx.Connection.ConnectionString+";Database="+DatabaseName;
 				}
 			}
 
