@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace GarsaVan.DataScripter
 {
 	/// <summary>
-	/// Options of one export, shown modally from the constructor. OK gives bq_compatible true
+	/// Options of one export, shown modally from the constructor. OK gives accepted true
 	/// unless the chosen encoding can't be had here; Cancel gives false.
 	/// </summary>
 	internal sealed class OptionsForm : Form
@@ -17,7 +17,7 @@ namespace GarsaVan.DataScripter
 		internal TextBox tbDateFormat=new TextBox();
 		internal TextBox tbSql=new TextBox();
 
-		internal OptionsForm(ScriptingPlugin scripting, ref string filename, out bool bq_compatible, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
+		internal OptionsForm(ScriptingPlugin scripting, ref string filename, out bool accepted, out CodingFile code, out int speccodepage, out int delimiteach, ref string sql, out string dateformat)
 		{
 			Text=ScriptUtilities.APPNAME+" - options";
 			FormBorderStyle=FormBorderStyle.FixedDialog;
@@ -60,7 +60,7 @@ namespace GarsaVan.DataScripter
 			AcceptButton=btOk;
 			CancelButton=btCancel;
 
-			bq_compatible=(ShowDialog()==DialogResult.OK);
+			accepted=(ShowDialog()==DialogResult.OK);
 
 			filename=tbFileName.Text;
 			code=(CodingFile)cbCoding.SelectedItem;
@@ -70,7 +70,7 @@ namespace GarsaVan.DataScripter
 			dateformat=tbDateFormat.Text;
 			Dispose();
 
-			if (bq_compatible)
+			if (accepted)
 			{
 				try
 				{
@@ -79,7 +79,7 @@ namespace GarsaVan.DataScripter
 				catch(Exception e)
 				{
 					ScriptUtilities.errmsg(e);
-					bq_compatible=false;
+					accepted=false;
 				}
 			}
 		}

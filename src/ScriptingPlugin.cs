@@ -157,11 +157,11 @@ namespace GarsaVan.DataScripter
 				{
 					CodingFile code;
 					int speccodepage, delimiteach;
-					bool bq_compatible;
+					bool accepted;
 					string dateformat;
-					new OptionsForm(scripting, ref filename, out bq_compatible, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
+					new OptionsForm(scripting, ref filename, out accepted, out code, out speccodepage, out delimiteach, ref sql, out dateformat);
 					
-					if (!bq_compatible)
+					if (!accepted)
 						return;
 
 
