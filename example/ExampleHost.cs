@@ -78,9 +78,9 @@ namespace GarsaVan.DataScripter.Example
 			return explorer;
 		}
 
-		public object GetValue(int valid)
+		public object GetValue(int id)
 		{
-			switch (valid)
+			switch (id)
 			{
 				case 1002:
 					return "The example host";
@@ -109,9 +109,9 @@ namespace GarsaVan.DataScripter.Example
 			}
 		}
 
-		public string GetValue2(int valid)
+		public string GetValue2(int id)
 		{
-			switch (valid)
+			switch (id)
 			{
 				case 1009:
 					return "SET NOCOUNT ON\r\n\r\n";
@@ -122,12 +122,12 @@ namespace GarsaVan.DataScripter.Example
 			}
 		}
 
-		public void InvokeSDN(string str1, string str2)
+		public void InvokeSDN(string objectname, string cnnstring)
 		{
 			try
 			{
-				string table=str1.Substring(str1.LastIndexOf('[')+1).TrimEnd(']');
-				scripting.InvokeSDM(1, table+".sql", "SELECT * FROM "+str1, str1, str2);
+				string table=objectname.Substring(objectname.LastIndexOf('[')+1).TrimEnd(']');
+				scripting.InvokeSDM(1, table+".sql", "SELECT * FROM "+objectname, objectname, cnnstring);
 			}
 			catch(Exception e)
 			{

@@ -14,10 +14,10 @@ namespace GarsaVan.DataScripter
 	[TypeLibType(TypeLibTypeFlags.FControl)]
 	public interface IPluginHost
 	{
-		object GetValue(int valid);
-		void InvokeSDN(string str1, string str2);
+		object GetValue(int id);
+		void InvokeSDN(string objectname, string cnnstring);
 		void Invoke2(string str);
-		string GetValue2(int valid);
+		string GetValue2(int id);
 
 		string StrO(string s);
 		string StrT(string o);
