@@ -725,11 +725,6 @@ namespace GarsaVan.DataScripter
 				/// </summary>
 				internal static void AppendToFile(string filename, string str, System.Text.Encoding encoding)
 				{
-					WriteToFile(filename, str, encoding);
-				}
-
-				private static void WriteToFile(string filename, string str, System.Text.Encoding encoding)
-				{
 					lock(SyncObj)
 					{
 						StreamWriter sw=new StreamWriter(filename, true, encoding);	
