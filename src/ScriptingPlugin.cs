@@ -497,7 +497,7 @@ namespace GarsaVan.DataScripter
 											// clearing sb2 afterwards does not affect the write.
 											if (sb2.Length>=cachesize)
 											{
-												AsyncFileAppender.AppendToFile(filename, sb2.ToString(), e);
+												FileAppender.AppendToFile(filename, sb2.ToString(), e);
 												sb2.Length=0;
 											}
 
@@ -531,7 +531,7 @@ namespace GarsaVan.DataScripter
 											}
 										}
 										
-										AsyncFileAppender.AppendToFile(filename, sb2.ToString(), e);
+										FileAppender.AppendToFile(filename, sb2.ToString(), e);
 										sb2.Length=0;
 									}
 									finally
@@ -715,9 +715,9 @@ namespace GarsaVan.DataScripter
 			#endregion
 
 
-			#region AsyncFileAppender
+			#region FileAppender
 			[ComVisible(false)]
-			sealed class AsyncFileAppender : ScriptUtilities
+			sealed class FileAppender : ScriptUtilities
 			{
 				/// <summary>
 				/// Each append is written on the caller's thread before it returns, so the chunks
